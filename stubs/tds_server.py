@@ -30,10 +30,12 @@ def column_type(values):
 
 
 def value(kind, v):
+    if v is None:
+        return b'\xff\xff' if kind is str else b'\x00'
     if kind is str:
         data = str(v).encode('utf-16-le')
-        return b'\xff\xff' if v is None else pack('<H', len(data)) + data
-    return b'\x00' if v is None else b'\x08' + pack('<q' if kind is int else '<d', v)
+        return pack('<H', len(data)) + data
+    return b'\x08' + pack('<q' if kind is int else '<d', v)
 
 
 def statements(sql):
