@@ -1,12 +1,12 @@
-# A plain stand-in for SQL Server, not a rebuild of it: it speaks just enough TDS (SQL Server's wire protocol)
-# for System.Data.SqlClient and runs the SQL it gets, statement by statement, on a SQLite database file.
-# Start: python3 stubs/tds_server.py PORT DBFILE   (listens on 127.0.0.1:PORT; credentials are ignored)
+# A plain stand-in for SQL Server, not a rebuild: it speaks just enough TDS (SQL Server's wire protocol) for
+# System.Data.SqlClient and runs the SQL it gets, statement by statement, on a SQLite file.
+# Start: python3 stubs/tds_server.py PORT DBFILE   (on 127.0.0.1:PORT; credentials ignored)
 import itertools, socketserver, sqlite3, sys
 from struct import pack, unpack, unpack_from
 
-# PRELOGIN options: VERSION 16.0, ENCRYPTION 2 (not supported, so no TLS), INSTOPT, THREADID, MARS 0
+# PRELOGIN reply: VERSION 16.0, ENCRYPTION 2 (not supported: no TLS), INSTOPT, THREADID, MARS 0
 PRELOGIN = bytes.fromhex('00001a00060100200001020021000103002200040400260001ff10000000000002000000000000')
-NVARCHAR = b'\xe7\x40\x1f' + bytes.fromhex('0904d00034')  # max length 8000, collation
+NVARCHAR = bytes.fromhex('e7401f0904d00034')  # type, max length 8000, collation
 DONE_MORE, DONE_ERROR, DONE_COUNT = 0x01, 0x02, 0x10
 transaction_ids = itertools.count(1)
 

@@ -1,4 +1,4 @@
-// Runs each of DataEngine's jobs once; the connection string is the first argument.
+// Runs each DataEngine job once; the first argument is the connection string.
 using System;
 using System.Data;
 using System.Data.SqlClient;
