@@ -42,9 +42,6 @@ namespace ZalriLor.Interface.Tests
 		}
 	}
 
-	/// <summary>
-	/// One class for all of DataEngine's tests, as it keeps its transaction in static fields.
-	/// </summary>
 	public class DataEngineTests : IClassFixture<TdsServer>, IDisposable
 	{
 		private readonly SqlConnection _Connection;
@@ -120,6 +117,9 @@ namespace ZalriLor.Interface.Tests
 
 			SqlTransaction tran = DataEngine.Begin(_Connection, true);
 			DataEngine.CreateCommand(_Connection, "INSERT INTO SaleBill VALUES (1)", tran, true).ExecuteNonQuery();
+			Thread other = new Thread(() => DataEngine.Begin(new SqlConnection(), false));
+			other.Start();
+			other.Join();
 			Assert.Throws<SqlException>(() =>
 				DataEngine.CreateCommand(_Connection, "INSERT INTO SaleBill VALUES (2, 3)", tran, true).ExecuteNonQuery());
 			DataEngine.RollBack();

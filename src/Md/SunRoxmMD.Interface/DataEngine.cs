@@ -1,5 +1,6 @@
 using System.Data.SqlClient;
 using System.Data;
+using System.Threading;
 
 namespace ZalriLor.Interface
 {
@@ -8,10 +9,10 @@ namespace ZalriLor.Interface
 	///</summary>	
 	public class DataEngine
 	{
-		private static SqlTransaction		_Transaction	= null;
-		private static bool					_UseTrans		= false;
+		private static AsyncLocal<SqlTransaction>	_Transaction	= new AsyncLocal<SqlTransaction>();
+		private static AsyncLocal<bool>				_UseTrans		= new AsyncLocal<bool>();
 
-		private static SqlConnection		_Connection		= null;
+		private static AsyncLocal<SqlConnection>	_Connection		= new AsyncLocal<SqlConnection>();
 
         /// <summary>
         /// 读取数据库并返回数据表
@@ -64,16 +65,16 @@ namespace ZalriLor.Interface
 		///<summary>
 		public static SqlTransaction Begin(SqlConnection conn, bool UseTransaction)
 		{
-			_Connection=conn;
+			_Connection.Value=conn;
 
-			_UseTrans=UseTransaction;
+			_UseTrans.Value=UseTransaction;
 
-			if(_UseTrans)
+			if(_UseTrans.Value)
 			{  
-				_Transaction = _Connection.BeginTransaction();
+				_Transaction.Value = _Connection.Value.BeginTransaction();
 			}		
 
-			return _Transaction;
+			return _Transaction.Value;
 
 		}
 
@@ -82,12 +83,12 @@ namespace ZalriLor.Interface
 		///<summary>
 		public static void Commit(SqlTransaction Transaction, bool UseTransaction)
 		{   
-            _Transaction = Transaction;
-            _UseTrans = UseTransaction;
+            _Transaction.Value = Transaction;
+            _UseTrans.Value = UseTransaction;
 
-			if(_UseTrans)
+			if(_UseTrans.Value)
 			{  
-				_Transaction.Commit();
+				_Transaction.Value.Commit();
 			}		
 		}
 
@@ -96,7 +97,7 @@ namespace ZalriLor.Interface
 		///<summary>
 		public static void RollBack()
 		{
-			if(_UseTrans) _Transaction.Rollback();
+			if(_UseTrans.Value) _Transaction.Value.Rollback();
 		}
 
         /// <summary>
