@@ -13,7 +13,7 @@ namespace ZalriLor.Interface
         /// <param name="status">更新状态</param>
         /// <param name="dataSet">数据集</param>
         /// <returns>bool</returns>
-        bool SendData(Guid ObjID, UpdateType type, UpdateState status, System.Data.DataSet dataSet);
+        bool SendData(Guid ObjID, UpdateType type, UpdateState status, DataSet dataSet);
 
         /// <summary>
         /// 更新数据
