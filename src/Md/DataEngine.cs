@@ -51,10 +51,10 @@ namespace ZalriLor.Interface
 		///<summary> 
 		/// CreateCommand()              
 		///<summary>
-		public static SqlCommand CreateCommand(SqlConnection conn, string strCmdText, SqlTransaction tran, bool UserTrans)
+		public static SqlCommand CreateCommand(SqlConnection conn, string strCmdText, SqlTransaction tran, bool UseTransaction)
 		{
 
-			if(UserTrans)
+			if(UseTransaction)
 				return new SqlCommand(strCmdText,conn,tran);
 			else
 				return new SqlCommand(strCmdText,conn);
